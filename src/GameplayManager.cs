@@ -89,7 +89,7 @@ public class GameplayManager : MonoBehaviour
 		BinaryWriter writer = new BinaryWriter(stream);
 		writer.Write((short)(nameMessage));
 		writer.Write(myName);
-		NetworkManager.instance.SendToEveryone(buffer, NetworkManager.instance.reliableChannel);
+		NetworkManager.instance.SendToHost(buffer, NetworkManager.instance.reliableChannel);
 	}
 
 	private void OnPlayerJoined(int id)

@@ -55,6 +55,7 @@ public class ManualMatchManager : NetworkDiscovery
     //normal client
     public void Connect()
     {
+        manager.myName = nameField.text;
         NetworkManager.instance.Connect(addressField.text, int.Parse(portField.text), false);
     }
 
