@@ -22,8 +22,6 @@ public abstract class Harness : IDisposable
     private readonly StringWriter log = new StringWriter();
     private readonly List<IDisposable> peers = new List<IDisposable>();
     protected readonly int port = FreePort();
-    private int peerHost;
-    private int peerConnection;
 
     protected Harness()
     {
@@ -114,39 +112,21 @@ public abstract class Harness : IDisposable
     /// </summary>
     protected void JoinBarePeer()
     {
-        peerHost = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 4));
-        peerConnection = NetworkTransport.ConnectToNetworkPeer(peerHost, "127.0.0.1", port, 0, 0, default, default, default, out _);
+        int peerHost = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 4));
+        NetworkTransport.ConnectToNetworkPeer(peerHost, "127.0.0.1", port, 0, 0, default, default, default, out _);
         Run(0.2f);
     }
 
     /// <summary>
-    /// The input message that a client's LocalPlayerControls sends.
+    /// Hosts here as Ann and joins the example program as Bob.
     /// </summary>
-    protected void SendInput(Vector3 aim, bool fire)
+    protected Peer Join()
     {
-        byte[] buffer = new byte[24];
-        var writer = new BinaryWriter(new MemoryStream(buffer));
-        writer.Write((short)6);
-        writer.Write(aim.x);
-        writer.Write(aim.y);
-        writer.Write(aim.z);
-        writer.Write(0f);
-        writer.Write(0f);
-        writer.Write(fire);
-        writer.Write(false);
-        NetworkTransport.Send(peerHost, peerConnection, 0, buffer, buffer.Length, out _);
-    }
-
-    /// <summary>
-    /// The data messages that reached the bare peer, each from its id on.
-    /// </summary>
-    protected List<BinaryReader> PeerMessages()
-    {
-        var messages = new List<BinaryReader>();
-        byte[] buffer = new byte[1024];
-        while (NetworkTransport.ReceiveFromHost(peerHost, out _, out _, buffer, buffer.Length, out int size, out _) != NetworkEventType.Nothing)
-            messages.Add(new BinaryReader(new MemoryStream(buffer.Take(size).ToArray())));
-        return messages;
+        Host();
+        Peer peer = StartPeer();
+        peer.Type("name Bob", "address 127.0.0.1", "port " + port, "join");
+        Until(() => Player(1) != null && Log.Contains("Bob joined"), "Bob joined");
+        return peer;
     }
 
     public void Dispose()
