@@ -38,12 +38,9 @@ namespace UnityEngine
         private static readonly HashSet<(int, int)> ignored = new HashSet<(int, int)>();
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        public static void IgnoreLayerCollision(int layer1, int layer2)
         {
-            if (ignore)
-                ignored.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
-            else
-                ignored.Remove((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+            ignored.Add((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
         }
 
         private static List<Collider> Colliders()
@@ -86,15 +83,16 @@ namespace UnityEngine
         {
             List<Collider> colliders = Colliders();
             var now = new HashSet<(Collider, Collider)>();
+            Rigidbody[] bodies = colliders.Select(c => c.GetComponent<Rigidbody>()).ToArray();
             for (int i = 0; i < colliders.Count; i++)
             {
+                Collider a = colliders[i];
+                Rigidbody bodyA = bodies[i];
+                int layerA = a.gameObject.layer;
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
-                    Collider a = colliders[i];
                     Collider b = colliders[j];
-                    Rigidbody bodyA = a.GetComponent<Rigidbody>();
-                    Rigidbody bodyB = b.GetComponent<Rigidbody>();
-                    int layerA = a.gameObject.layer;
+                    Rigidbody bodyB = bodies[j];
                     int layerB = b.gameObject.layer;
                     Vector3 apart = a.transform.position - b.transform.position;
                     if ((bodyA == null && bodyB == null) || ignored.Contains((Math.Min(layerA, layerB), Math.Max(layerA, layerB)))
