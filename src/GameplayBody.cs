@@ -24,7 +24,7 @@ public class GameplayBody : MonoBehaviour
 		speed += gravity + acceleration * Time.fixedDeltaTime;
 		Ray ray = new Ray(transform.position, speed * Time.fixedDeltaTime);
 		RaycastHit hit;
-		if(collisionCheck && Physics.SphereCast(ray, 0.2f,out hit, LayerMask.GetMask("Default")))
+		if(collisionCheck && Physics.SphereCast(ray, 0.2f,out hit, (speed * Time.fixedDeltaTime).magnitude, LayerMask.GetMask("Default")))
 		{
 			transform.position = hit.point + speed.normalized * -0.5f;
 			speed += hit.normal * Vector3.Dot(hit.normal, -speed.normalized);

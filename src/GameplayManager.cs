@@ -84,7 +84,7 @@ public class GameplayManager : MonoBehaviour
 		bulletUI.BulletFirer = player.GetComponent<BulletFirer>();
 		gameplayCamera.Target = player;
 
-		byte[] buffer = new byte[48];
+		byte[] buffer = new byte[1024];
 		Stream stream = new MemoryStream(buffer);
 		BinaryWriter writer = new BinaryWriter(stream);
 		writer.Write((short)(nameMessage));
@@ -197,7 +197,7 @@ public class GameplayManager : MonoBehaviour
 
 	private byte[] WritePlayerBuffer(int messageId, int playerId)
 	{
-		byte[] buffer = new byte[48];
+		byte[] buffer = new byte[1024];
 		Stream stream = new MemoryStream(buffer);
 		BinaryWriter writer = new BinaryWriter(stream);
 

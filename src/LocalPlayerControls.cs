@@ -17,7 +17,7 @@ public class LocalPlayerControls : MonoBehaviour
 		playerPlane = new Plane(Vector3.up, player.transform.position);
 	}
 	
-	void FixedUpdate () 
+	void Update () 
 	{
 		byte[] buffer = new byte[24];
 		Stream stream = new MemoryStream(buffer);

@@ -104,6 +104,15 @@ public class NetworkManager : MonoBehaviour
         onDisconnect(connectionId);
     }
 
+    void OnDestroy()
+    {
+        // The transport outlives this manager, so its host socket is removed with it.
+        if (hostId != -1)
+        {
+            NetworkTransport.RemoveHost(hostId);
+        }
+    }
+
     private void SetupHost(bool isServer)
     {
         ConnectionConfig config = new ConnectionConfig();

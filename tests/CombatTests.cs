@@ -99,13 +99,16 @@ public class CombatTests : Harness
         Player player = Player(0);
         Vector3 pillar = new Vector3(-6, 0, -2);
         Type("move 0 1");
-        float nearest = 10;
+        float nearest = 10, longestStepIn = 0;
         for (int frame = 0; frame < 150; frame++)
         {
+            float from = player.transform.position.z;
             Run(0.02f);
             nearest = System.Math.Min(nearest, Vector3.Distance(player.transform.position, pillar));
+            longestStepIn = System.Math.Max(longestStepIn, player.transform.position.z - from);
         }
         Assert.True(nearest > 1 && nearest < 2, nearest.ToString());
+        Assert.True(longestStepIn < 0.2f, longestStepIn.ToString());
         Assert.True(player.transform.position.z < -2, player.transform.position.ToString());
     }
 }

@@ -38,10 +38,10 @@ public abstract class Harness : IDisposable
         Run(0.1f);
     }
 
-    protected void Host()
+    protected void Host(string name = "Ann")
     {
         Start();
-        Type("name Ann", "port " + port, "host");
+        Type("name " + name, "port " + port, "host");
         Run(1.2f);
     }
 
@@ -118,11 +118,11 @@ public abstract class Harness : IDisposable
     }
 
     /// <summary>
-    /// Hosts here as Ann and joins the example program as Bob.
+    /// Hosts here, as Ann unless named, and joins the example program as Bob.
     /// </summary>
-    protected Peer Join()
+    protected Peer Join(string hostName = "Ann")
     {
-        Host();
+        Host(hostName);
         Peer peer = StartPeer();
         peer.Type("name Bob", "address 127.0.0.1", "port " + port, "join");
         Until(() => Player(1) != null && Log.Contains("Bob joined"), "Bob joined");

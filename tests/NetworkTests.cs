@@ -18,7 +18,7 @@ public class NetworkTests : Harness
     [Fact]
     public void JoinedPeersBothHoldBothPlayersAtTheirSpawns()
     {
-        Peer peer = Join();
+        Peer peer = Join(new string('A', 60));
         Run(0.5f, true);
         Assert.Equal("(-6.00, 0.00, -6.00)", Player(0).transform.position.ToString());
         Assert.Equal("(6.00, 0.00, 6.00)", Player(1).transform.position.ToString());

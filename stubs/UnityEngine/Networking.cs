@@ -95,24 +95,24 @@ namespace UnityEngine.Networking
 
         private static readonly Dictionary<int, Host> hosts = new Dictionary<int, Host>();
         private static int nextHost;
-        internal static readonly List<NetworkDiscovery> discoveries = new List<NetworkDiscovery>();
 
         /// <summary>
-        /// Starts afresh: the hosts and discoveries left open are closed.
+        /// Hosts already added stay open until they are removed.
         /// </summary>
         public static void Init(GlobalConfig config)
         {
-            foreach (Host host in hosts.Values)
-                host.socket.Close();
-            hosts.Clear();
-            foreach (NetworkDiscovery discovery in discoveries.ToArray())
-                discovery.StopBroadcast();
         }
 
         public static int AddHost(HostTopology topology, int port = 0)
         {
             hosts[nextHost] = new Host { socket = new UdpClient(port) };
             return nextHost++;
+        }
+
+        public static bool RemoveHost(int hostId)
+        {
+            hosts[hostId].socket.Close();
+            return hosts.Remove(hostId);
         }
 
         public static int Connect(int hostId, string address, int port, int exceptionConnectionId, out byte error)
@@ -237,7 +237,6 @@ namespace UnityEngine.Networking
             socket = new UdpClient(port);
             isServer = server;
             sinceSent = 1;
-            NetworkTransport.discoveries.Add(this);
             return true;
         }
 
@@ -245,7 +244,11 @@ namespace UnityEngine.Networking
         {
             socket?.Close();
             socket = null;
-            NetworkTransport.discoveries.Remove(this);
+        }
+
+        private void OnDestroy()
+        {
+            StopBroadcast();
         }
 
         public virtual void OnReceivedBroadcast(string fromAddress, string data)

@@ -49,9 +49,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The nearest collider that the swept sphere reaches within maxDistance, not one it starts in.
+        /// The nearest collider on a layer of layerMask that the swept sphere reaches within maxDistance,
+        /// not one it starts in.
         /// </summary>
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance)
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask = -1)
         {
             hitInfo = new RaycastHit { distance = maxDistance };
             bool found = false;
@@ -63,7 +64,7 @@ namespace UnityEngine
                 float inside = offset.sqrMagnitude - reach * reach;
                 float along = Vector3.Dot(offset, ray.direction);
                 float disc = along * along - inside;
-                if (inside <= 0 || along >= 0 || disc < 0)
+                if (inside <= 0 || along >= 0 || disc < 0 || (layerMask & (1 << c.gameObject.layer)) == 0)
                     continue;
                 float distance = -along - (float)Math.Sqrt(disc);
                 if (distance <= hitInfo.distance)
