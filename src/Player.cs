@@ -60,15 +60,15 @@ public class Player : MonoBehaviour
     }
 
     /// <summary>
-    /// The payload after the message id and player index is six floats: a position, then a
-    /// direction.
+    /// The payload after the message id and player index is six floats: a direction, then a
+    /// position.
     /// </summary>
     public void OnShoot(BinaryReader reader)
     {
-        Vector3 bulletPosition = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
         Vector3 bulletDirection = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
+        Vector3 bulletPosition = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 
-        if (firer.Shoot(bulletPosition, bulletDirection, body.Speed, playerIndex))
+        if (firer.Shoot(bulletDirection, bulletPosition, body.Speed, playerIndex))
         {
             // Recoil pushes the body backwards by a tenth of the move speed, the same as in Shoot.
             body.Speed += transform.forward * -speed * 0.1f;
@@ -172,14 +172,14 @@ public class Player : MonoBehaviour
 
             writer.Write((short)9);
             writer.Write(playerIndex);
-            Vector3 position = transform.forward;
-            Vector3 direction = transform.position;
-            writer.Write(position.x);
-            writer.Write(position.y);
-            writer.Write(position.z);
+            Vector3 direction = transform.forward;
+            Vector3 position = transform.position;
             writer.Write(direction.x);
             writer.Write(direction.y);
             writer.Write(direction.z);
+            writer.Write(position.x);
+            writer.Write(position.y);
+            writer.Write(position.z);
 
             NetworkManager.instance.SendToEveryone(buffer, NetworkManager.instance.reliableChannel);
 
