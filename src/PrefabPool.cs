@@ -64,7 +64,7 @@ public class PrefabPool : ObjectPool<PrefabPoolWrapper>
 
     protected override PrefabPoolWrapper CreateObject()
     {
-        GameObject go = UnityEngine.Object.Instantiate(prefab) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
         PrefabPoolWrapper ppw = new PrefabPoolWrapper(go);
         // CreateObject registers the wrapper in objects itself.
         objects.Add(ppw);
