@@ -208,9 +208,7 @@ public class NetworkManager : MonoBehaviour
     {
         byte error;
         // The full buffer length is sent, including unused trailing bytes.
-        int length = buffer.Length;
-
-        NetworkTransport.Send(hostId, connectionId, channelId, buffer, length, out error);
+        NetworkTransport.Send(hostId, connectionId, channelId, buffer, buffer.Length, out error);
     }
 	
 	// Update is called once per frame
@@ -283,7 +281,7 @@ public class NetworkManager : MonoBehaviour
                     break;
             }
 
-            recBuffer = new byte[1024];
+            recBuffer = new byte[bufferSize];
             networkEvent = NetworkTransport.ReceiveFromHost(hostId, out receivedConnectionId, out receivedChannelId, recBuffer, bufferSize, out dataSize, out error);
         }
     }
